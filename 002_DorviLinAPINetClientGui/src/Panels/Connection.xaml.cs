@@ -181,7 +181,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
             this.apiConnecting = true;
             this.cancelPending = false;          
            
-            SynchronizedAPI api1;
+            SynchronizedAPI api1 = null;
             bool locked = false; 
             try
             {

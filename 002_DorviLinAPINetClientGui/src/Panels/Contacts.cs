@@ -446,7 +446,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 			CommandResult commandResult = null;
 			try
 				{
-				String result = App.api.DomainContactSendAuthInfo(out commandResult, true, this.textBoxID.Text, this.SelectedTldName);
+				App.api.DomainContactSendAuthInfo(out commandResult, true, this.textBoxID.Text, this.SelectedTldName);
 				// The success message is shown only when ErrorMessageBoxes is enabled in settings.
 				if (Settings.Default.ErrorMessageBoxes) App.MessageBox("Auth info was successfully sent.");
 				}
@@ -478,7 +478,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 					// Unlike create, update sends auth info and leaves out name and organization.
 					// A blank or whitespace notify e-mail goes as null, while other empty boxes go
 					// as empty strings.
-					String result = App.api.DomainContactUpdate(out commandResult, true,
+					App.api.DomainContactUpdate(out commandResult, true,
 						this.textBoxID.Text, this.SelectedTldName, this.textBoxAuthInfo.Text,
 						this.textBoxCity.Text, this.textBoxStreet.Text, this.textBoxPostalCode.Text, this.SelectedCountryCode, String.Empty,
 						this.textBoxEmail.Text, this.textBoxPhone.Text, this.textBoxVat.Text, this.textBoxFax.Text, String.IsNullOrWhiteSpace(this.textBoxNotifyEmail.Text) ? null : this.textBoxNotifyEmail.Text,
@@ -511,7 +511,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 					{
 					// Create sends name and organization but no auth info. A blank notify e-mail
 					// goes as null.
-					String result = App.api.DomainContactCreate(out commandResult, true,
+					App.api.DomainContactCreate(out commandResult, true,
 						this.textBoxID.Text, this.SelectedTldName, this.textBoxName.Text, this.textBoxOrganization.Text,
 						this.textBoxCity.Text, this.textBoxStreet.Text, this.textBoxPostalCode.Text, this.SelectedCountryCode, String.Empty,
 						this.textBoxEmail.Text, this.textBoxPhone.Text, this.textBoxVat.Text, this.textBoxFax.Text, String.IsNullOrWhiteSpace(this.textBoxNotifyEmail.Text) ? null : this.textBoxNotifyEmail.Text,
@@ -534,7 +534,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 				{
 				if (App.UserConfirmOrder())
 					{
-					String result = App.api.DomainContactTransfer(out commandResult, true, this.textBoxTransferID.Text, this.SelectedTldName, this.textBoxTransferAuthInfo.Text);
+					App.api.DomainContactTransfer(out commandResult, true, this.textBoxTransferID.Text, this.SelectedTldName, this.textBoxTransferAuthInfo.Text);
 					App.FireOrdersChanged();
 					}
 				}
