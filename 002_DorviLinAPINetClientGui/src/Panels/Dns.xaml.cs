@@ -86,12 +86,12 @@ namespace DorviLin.API.NetClient.Gui.Panels
         /// <param name="docRoot"></param>
         public override void LoadState(XElement docRoot)
         {
-            // Expects the dns element with expanderCheck, expanderInfo and expanderTransfer
-            // children, as SaveState writes them.
+            // Expects the dns element with selectedtld, expanderCheck, expanderInfo and
+            // expanderTransfer children, as SaveState writes them.
             XElement element = docRoot.Element("dns");
 
             // TLD that App_TldListLoaded tries to select once the list arrives.
-            this.desiredTldName = "cz";
+            this.desiredTldName = element.Element("selectedtld").Value;
             // Only "1" expands; "0", an empty value or anything else collapses.
             this.expanderCheck.IsExpanded = (element.Element("expanderCheck").Value == "1");
             this.expanderInfo.IsExpanded = (element.Element("expanderInfo").Value == "1");

@@ -59,6 +59,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 
             InitializeComponent();
 
+            App.Connected += new App.ConnectedDelegate(App_Connected);
             App.WebhostingListLoaded += new App.WebhostingListLoadedDelegate(App_WebhostingListLoaded);
             App.SelectedWebhostingChanged += new App.SelectedWebhostingChangedDelegate(App_SelectedWebhostingChanged);
         }
@@ -76,6 +77,11 @@ namespace DorviLin.API.NetClient.Gui.Panels
             XElement ftpsElem = new XElement("ftps");
 
             docRoot.Add(ftpsElem);
+        }
+
+        private void App_Connected(string apiUrl, string login, bool isDemo, System.Globalization.CultureInfo cultureInfo)
+        {
+            this.LoadWebhostings(false);
         }
 
         private void App_WebhostingListLoaded(Webhosting[] webhostingList)
@@ -134,6 +140,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
                         this.WebhostingList.Add(webhosting);
                     }
                 }));
+                App.WebhostingList = this.WebhostingList.ToArray();
             }
             catch (Exception ex)
             {
