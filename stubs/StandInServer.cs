@@ -30,7 +30,6 @@ public record Reply(int Code, string Message, XElement? Data);
 /// <summary>One command's parameters and the caller's session (null for login).</summary>
 public class Call(NameValueCollection query, Session? session)
 {
-    public Session Session => session!;
     public Account Account => session!.Account;
     public bool Demo => session!.Demo;
 
