@@ -122,25 +122,22 @@ namespace DorviLin.API.NetClient.Gui.Panels
             try
             {
                 var result = App.api.WebhostingGetAll(out cmdResult, statusBar);
-                // The whole list is replaced, so the combo never shows domains from an earlier
-                // load.
-                this.Dispatcher.Invoke(new Action(() =>
+                List<Webhosting> webhostings = new List<Webhosting>();
+                foreach (var webhostingInfo in result)
                 {
-                    this.WebhostingList.Clear();
-                    foreach (var webhostingInfo in result)
-                    {
-                        Webhosting webhosting = new Webhosting();
-                        webhosting.Domain = webhostingInfo.Domain;
-                        webhosting.Plan = webhostingInfo.Plan;
-                        // The period from the API is wrapped in a WebhostingPeriod for display.
-                        webhosting.Period = new WebhostingPeriod(webhostingInfo.Period);
-                        webhosting.Created = webhostingInfo.Created;
-                        webhosting.PaidTo = webhostingInfo.PaidTo;
-                        webhosting.Server = webhostingInfo.Server;
-                        this.WebhostingList.Add(webhosting);
-                    }
-                }));
-                App.WebhostingList = this.WebhostingList.ToArray();
+                    Webhosting webhosting = new Webhosting();
+                    webhosting.Domain = webhostingInfo.Domain;
+                    webhosting.Plan = webhostingInfo.Plan;
+                    // The period from the API is wrapped in a WebhostingPeriod for display.
+                    webhosting.Period = new WebhostingPeriod(webhostingInfo.Period);
+                    webhosting.Created = webhostingInfo.Created;
+                    webhosting.PaidTo = webhostingInfo.PaidTo;
+                    webhosting.Server = webhostingInfo.Server;
+                    webhostings.Add(webhosting);
+                }
+                // The whole list is replaced, so the combo never shows domains from an earlier
+                // load: App_WebhostingListLoaded refills it from the published list.
+                App.WebhostingList = webhostings.ToArray();
             }
             catch (Exception ex)
             {
