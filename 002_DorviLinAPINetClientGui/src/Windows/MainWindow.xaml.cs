@@ -33,6 +33,7 @@ namespace DorviLin.API.NetClient.Gui
             InitializeComponent();
 
             this.panels = new BasePanel[] { panelConnection, panelVersion, panelCredit, panelOrders, panelDomains, panelContacts, panelDns, panelFtps };
+            this.EnablePanels();
 
             // Register handlers
             App.AppStateChanged += new App.AppStateChangedDelegate(App_AppStateChanged);
@@ -115,7 +116,24 @@ namespace DorviLin.API.NetClient.Gui
 
         private void App_AppStateChanged(App.AppState oldState, App.AppState newState, string message)
         {
-            this.Dispatcher.BeginInvoke(new Action(() => textBlockState.Text = message));
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                textBlockState.Text = message;
+                this.EnablePanels();
+            }));
+        }
+
+        /// <summary>
+        /// Every command calls through the API that SynchronizedAPI.Reset creates, so the panels
+        /// other than Connection stay disabled until the Connection panel has called Reset.
+        /// </summary>
+        private void EnablePanels()
+        {
+            foreach (BasePanel panel in this.panels)
+            {
+                if (panel != panelConnection)
+                    panel.IsEnabled = App.api.Ready;
+            }
         }
 
         private void api_CommandExecuted(CommandResult cmd)
