@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using DorviLin.API.NetClient.Gui.Common;
 
 namespace DorviLin.API.NetClient.Tests;
@@ -68,5 +70,27 @@ public class SynchronizedApiTests(StandInFixture standIn) : IClassFixture<StandI
         api.Reset("alice", StandInFixture.Password, false, standIn.Server.Url, "");
         api.Login(out _, false);
         Assert.Null(api.CultureInfo);
+    }
+
+    [Fact]
+    public void CommandIsNotRunWhenTheWaitForAnotherTimesOut()
+    {
+        // A server that takes the first command's connection and never answers, so that command
+        // holds the mutex past WAIT_TIMEOUT_MS; a later connection is refused.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var api = new SynchronizedAPI();
+        api.Reset("alice", StandInFixture.Password, false, $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/", "en");
+        var first = Task.Run(() => api.Version(out _, false));
+        var held = listener.AcceptTcpClient();
+        listener.Stop();
+        var announced = new List<CommandResult>();
+        api.CommandExecuted += announced.Add;
+
+        Assert.Throws<TimeoutException>(() => api.CreditInfo(out _, false));
+        Assert.Empty(announced);
+
+        held.Close();
+        Assert.ThrowsAny<Exception>(() => first.Wait());
     }
 }

@@ -94,8 +94,9 @@ namespace DorviLin.API.NetClient.Gui
         public static void ShowError(CommandResult cmdResult, Exception exception)
         {
             // A 403 result is shown only in the Ready state; in every other state this overload
-            // drops it without a dialog.
-            if (State == AppState.Ready || cmdResult.Code != 403)
+            // drops it without a dialog. A command that timed out waiting for another has no
+            // result.
+            if (State == AppState.Ready || cmdResult == null || cmdResult.Code != 403)
             {
                 App.ShowError(null, cmdResult, exception);
             }

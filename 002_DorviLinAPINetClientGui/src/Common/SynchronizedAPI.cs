@@ -110,9 +110,11 @@ namespace DorviLin.API.NetClient.Gui.Common
         /// </summary>
         private CommandResult BeginCommand()
         {
-            // Blocks up to WAIT_TIMEOUT_MS while another thread's command holds the mutex. Started
-            // is taken after the wait, so time spent waiting is not counted in Duration.
-            cmdMutex.WaitOne(WAIT_TIMEOUT_MS);
+            // Blocks up to WAIT_TIMEOUT_MS while another thread's command holds the mutex. When the
+            // wait runs out, the command is not run, committed nor announced. Started is taken
+            // after the wait, so time spent waiting is not counted in Duration.
+            if (!cmdMutex.WaitOne(WAIT_TIMEOUT_MS))
+                throw new TimeoutException("Another command is still running.");
 
             CommandResult ret = new CommandResult();
             ret.Started = DateTime.Now;
@@ -180,8 +182,8 @@ namespace DorviLin.API.NetClient.Gui.Common
         public void Login(out CommandResult cmdResult, bool statusBar)
         {
             // Assigned before the try. The caller's variable therefore already refers to the
-            // result when an exception leaves this method, and after the finally it holds the
-            // committed values.
+            // result when the login call throws, and after the finally it holds the committed
+            // values.
             cmdResult = BeginCommand(statusBar);
             try
             {
