@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -123,7 +125,9 @@ namespace DorviLin.API.NetClient.Gui.Panels
 
             textBoxUrl.Text = xSection.Element("apiurl").Value;
             textBoxLogin.Text = xSection.Element("login").Value;
-            passwordBox.Password = xSection.Element("password").Value;
+            // The password is stored encrypted for the current Windows user (see SaveState).
+            passwordBox.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(
+                Convert.FromBase64String(xSection.Element("password").Value), null, DataProtectionScope.CurrentUser));
             textBoxLanguage.Text = xSection.Element("language").Value;
             checkBoxDemo.IsChecked = xSection.Element("isdemo").Value == "1" ? true : false;          
         }
@@ -141,7 +145,8 @@ namespace DorviLin.API.NetClient.Gui.Panels
 
             xUrl.Value = textBoxUrl.Text;
             xLogin.Value = textBoxLogin.Text;
-            xPassword.Value = passwordBox.Password;
+            xPassword.Value = Convert.ToBase64String(ProtectedData.Protect(
+                Encoding.UTF8.GetBytes(passwordBox.Password), null, DataProtectionScope.CurrentUser));
             xLanguage.Value = textBoxLanguage.Text;
             xIsDemo.Value = checkBoxDemo.IsChecked == true ? "1" : "0"; 
 
