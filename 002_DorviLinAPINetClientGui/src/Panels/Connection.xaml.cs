@@ -42,6 +42,11 @@ namespace DorviLin.API.NetClient.Gui.Panels
         private Thread connectionMonitorThread = null;
     
         private ConnStateEnum _connState = ConnStateEnum.Disconnected;
+        /// <summary>
+        /// Held while the connect thread sets its result and while the monitor thread checks and
+        /// sets Connecting, so the monitor cannot overwrite Connected or Disconnected.
+        /// </summary>
+        private readonly object connStateLock = new object();
 
         /// <summary>
         /// Setters run on worker threads, so every UI change goes through the blocking
@@ -247,12 +252,14 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 // App.CultureInfo is updated before the state becomes Connected, so state handlers
                 // already see the new culture.
                 App.CultureInfo = App.api.CultureInfo;
-                this.ConnState = ConnStateEnum.Connected;
+                lock (this.connStateLock)
+                    this.ConnState = ConnStateEnum.Connected;
                 connected = true;
             }
             catch
             {
-                this.ConnState = ConnStateEnum.Disconnected;
+                lock (this.connStateLock)
+                    this.ConnState = ConnStateEnum.Disconnected;
 
                 // When the login failed because of CancelConnect, no error is shown.
                 if (cancelPending == false)
@@ -283,8 +290,9 @@ namespace DorviLin.API.NetClient.Gui.Panels
             try
             {
                 // Synchronize connection button states
-                if (this.ConnState == ConnStateEnum.LastKnown)
-                    this.ConnState = ConnStateEnum.Connecting;
+                lock (this.connStateLock)
+                    if (this.ConnState == ConnStateEnum.LastKnown)
+                        this.ConnState = ConnStateEnum.Connecting;
             }
             catch                
             {                
