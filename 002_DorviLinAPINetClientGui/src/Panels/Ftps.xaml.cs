@@ -292,9 +292,9 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 try
                 {
                     App.api.FtpDelete(out cmdResult, true, this.SelectedWebhosting.Domain, this.SelectedFtp.Login);
-                    // Formatted before LoadFtps, because clearing the list fires
-                    // listFtps_SelectionChanged, which empties textFtpLogin.
-                    var login = string.Format("{0}_{1}", this.SelectedWebhosting.Domain, textFtpLogin.Text);
+                    // Taken before LoadFtps, because clearing the list fires
+                    // listFtps_SelectionChanged and clears the selection.
+                    var login = this.SelectedFtp.Login;
                     this.LoadFtps(false);
                     App.MessageBox(string.Format("Ftp login {0} was successfully deleted", login));
                 }

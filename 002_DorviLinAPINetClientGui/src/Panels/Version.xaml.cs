@@ -76,7 +76,9 @@ namespace DorviLin.API.NetClient.Gui.Panels
         private void scrollViewer_Loaded(object sender, RoutedEventArgs e)
         {
             // The ListView marks wheel events handled, so handledEventsToo must be true for this
-            // handler to run.
+            // handler to run. Loaded fires again each time the panel is shown, so the handler is
+            // removed first to keep it added once.
+            this.listViewCodes.RemoveHandler(MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH));
             this.listViewCodes.AddHandler(MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH), true);
         }
 
