@@ -191,15 +191,9 @@ namespace DorviLin.API.NetClient.Gui.Panels
             this.apiConnecting = true;
             this.cancelPending = false;          
            
-            SynchronizedAPI api1 = null;
-            bool locked = false; 
-            try
+            // App.api is locked while Reset applies the new parameters.
+            lock (App.api)
             {
-                // With this Enter overload, locked becomes true only once the lock is taken, so
-                // finally releases only a lock this call holds. App.api is locked while Reset
-                // applies the new parameters.
-                Monitor.Enter(api1 = App.api, ref locked);
-
                 // Set connection parameters
                 App.api.Reset(
                     textBoxLogin.Text,
@@ -208,10 +202,6 @@ namespace DorviLin.API.NetClient.Gui.Panels
                     textBoxUrl.Text,
                     textBoxLanguage.Text);
             }
-            finally
-            {
-                if (locked) Monitor.Exit(api1);
-            }               
 
             // Spin background thread
             this.connectionThread = new Thread(this.Connect);
