@@ -78,18 +78,16 @@ namespace DorviLin.API.NetClient.Gui.Panels
             // The ListView marks wheel events handled, so handledEventsToo must be true for this
             // handler to run. Loaded fires again each time the panel is shown, so the handler is
             // removed first to keep it added once.
-            this.listViewCodes.RemoveHandler(MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH));
-            this.listViewCodes.AddHandler(MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH), true);
+            this.listViewCodes.RemoveHandler(MouseWheelEvent, new RoutedEventHandler(listViewCodes_MouseWheel));
+            this.listViewCodes.AddHandler(MouseWheelEvent, new RoutedEventHandler(listViewCodes_MouseWheel), true);
         }
 
-        private void MyMouseWheelH(object sender, RoutedEventArgs e)
+        private void listViewCodes_MouseWheel(object sender, RoutedEventArgs e)
         {
             // A positive Delta means the wheel moved away from the user: Delta 120 at offset 300
             // scrolls to 180.
             MouseWheelEventArgs t_args = (MouseWheelEventArgs)e;
-            double delta = t_args.Delta;
-            double pos = this.scrollViewer.VerticalOffset;
-            this.scrollViewer.ScrollToVerticalOffset(pos - delta);
+            this.scrollViewer.ScrollToVerticalOffset(this.scrollViewer.VerticalOffset - t_args.Delta);
         }
 
 
