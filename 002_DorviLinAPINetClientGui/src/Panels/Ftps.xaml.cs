@@ -68,7 +68,6 @@ namespace DorviLin.API.NetClient.Gui.Panels
         #region Methods
         public override void LoadState(XElement docRoot)
         {
-            var elem = docRoot.Element("ftps");
         }
 
         public override void SaveState(XElement docRoot)
@@ -93,8 +92,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 {
                     // The combo binds to clones, not to the objects in the array passed to the
                     // event.
-                    var webhostingTmp = (Webhosting)webhosting.Clone();
-                    this.WebhostingList.Add(webhostingTmp);
+                    this.WebhostingList.Add((Webhosting)webhosting.Clone());
                 }
             }));
         }
@@ -157,9 +155,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
         private void LoadFtps(bool statusBar)
         {
             List<FtpInfoResult> ftps = null;
-            Common.Webhosting webhosting;
-
-            webhosting = this.SelectedWebhosting;
+            Common.Webhosting webhosting = this.SelectedWebhosting;
             if (webhosting != null)
             {
                 CommandResult cmdResult = null;
@@ -283,7 +279,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 App.ShowError("You must select webhosting and its ftp first");
         }
 
-        private void buttonFtpRemove_Click(object sender, RoutedEventArgs e)
+        private void buttonFtpDelete_Click(object sender, RoutedEventArgs e)
         {
             if (this.SelectedWebhosting != null && this.SelectedFtp != null)
             {
