@@ -485,8 +485,6 @@ namespace DorviLin.API.NetClient.Gui.Panels {
         private void RefreshSelectedOrder(bool statusBar) {
             //If there is no selected order...
             if (listViewOrders.SelectedItem == null) {
-                this.Dispatcher.Invoke(new Action(delegate {
-                }));
                 // With nothing selected, no request is made and the items table keeps its previous
                 // contents.
                 return;
@@ -575,8 +573,7 @@ namespace DorviLin.API.NetClient.Gui.Panels {
         private void CopyCmdExecuted(object sender, ExecutedRoutedEventArgs e) {
             // The parameter is the TextBlock that opened the context menu. Any other parameter
             // makes "as" return null and the Text access throw.
-            string s = (e.Parameter as TextBlock).Text;
-            Clipboard.SetText(s);
+            Clipboard.SetText((e.Parameter as TextBlock).Text);
         }
 
         /// <summary>
