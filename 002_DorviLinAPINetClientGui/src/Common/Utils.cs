@@ -4,9 +4,9 @@ namespace DorviLin.API.NetClient.Gui.Common
 {
     public static class Utils
     {
-        public static string NullToEmpty(string tmp)
+        public static string NullToEmpty(string value)
         {
-            return tmp == null ? string.Empty : tmp;
+            return value == null ? string.Empty : value;
         }
 
         public static void AutoSizeColumn(GridViewColumn gridViewColumn)
