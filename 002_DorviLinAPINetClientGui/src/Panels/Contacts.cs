@@ -266,12 +266,12 @@ namespace DorviLin.API.NetClient.Gui.Panels
 			String tld = this.SelectedTldName;
 			Dispatcher.Invoke(new Action(() =>
 			{
-				GridLength glDoubleAuto;
+				GridLength czOnlyRowHeight;
 				// Only "cz" shows the VAT, fax, ident, notify e-mail, auth info and whois rows,
 				// along with the check, transfer and send-auth-info controls.
 				if (tld == "cz")
 					{
-					glDoubleAuto = GridLength.Auto;
+					czOnlyRowHeight = GridLength.Auto;
 					// Rows 9 to 17 hold the fields used only for "cz". When they are shown, Update
 					// and Create sit beside the whois checkboxes at rows 15 and 17.
 					Grid.SetRow(this.buttonUpdate, 15);
@@ -282,7 +282,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 					}
 				else
 					{
-					glDoubleAuto = new GridLength(0, GridUnitType.Pixel);
+					czOnlyRowHeight = new GridLength(0, GridUnitType.Pixel);
 					// For other TLDs, rows 9 to 17 get zero height. The buttons move to rows 5 and
 					// 7, which stay visible; left at 15 and 17 they would disappear.
 					Grid.SetRow(this.buttonUpdate, 5);
@@ -291,15 +291,15 @@ namespace DorviLin.API.NetClient.Gui.Panels
 					this.expanderCheck.Visibility = Visibility.Collapsed;
 					this.expanderTransfer.Visibility = Visibility.Collapsed;
 					}
-				this.rowVat.Height = glDoubleAuto;
-				this.rowFax.Height = glDoubleAuto;
-				this.rowIdentType.Height = glDoubleAuto;
-				this.rowIdentValue.Height = glDoubleAuto;
-				this.rowNotifyEmail.Height = glDoubleAuto;
-				this.rowAuthInfo.Height = glDoubleAuto;
-				this.rowHideWhois1.Height = glDoubleAuto;
-				this.rowHideWhois2.Height = glDoubleAuto;
-				this.rowHideWhois3.Height = glDoubleAuto;
+				this.rowVat.Height = czOnlyRowHeight;
+				this.rowFax.Height = czOnlyRowHeight;
+				this.rowIdentType.Height = czOnlyRowHeight;
+				this.rowIdentValue.Height = czOnlyRowHeight;
+				this.rowNotifyEmail.Height = czOnlyRowHeight;
+				this.rowAuthInfo.Height = czOnlyRowHeight;
+				this.rowHideWhois1.Height = czOnlyRowHeight;
+				this.rowHideWhois2.Height = czOnlyRowHeight;
+				this.rowHideWhois3.Height = czOnlyRowHeight;
 				// The form starts collapsed in XAML and appears only after the first TLD selection
 				// has been handled.
 				this.stackPanelForm.Visibility = Visibility.Visible;

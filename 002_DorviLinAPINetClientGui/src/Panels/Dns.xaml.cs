@@ -256,8 +256,8 @@ namespace DorviLin.API.NetClient.Gui.Panels
                     CommandResult result = null;
                     try
                     {
-                        Nsset t_ndomain = (Nsset)this.listViewNssets.SelectedItem;
-                        DomainNssetInfoResult t_result = App.api.DomainNssetInfo(out result, false, t_ndomain.ID, this.SelectedTldName);
+                        Nsset t_nsset = (Nsset)this.listViewNssets.SelectedItem;
+                        DomainNssetInfoResult t_result = App.api.DomainNssetInfo(out result, false, t_nsset.ID, this.SelectedTldName);
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             this.textBoxID.Text = t_result.ID;

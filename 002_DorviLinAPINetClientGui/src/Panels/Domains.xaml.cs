@@ -73,15 +73,15 @@ namespace DorviLin.API.NetClient.Gui.Panels
         /// </summary>
         public override void LoadState(XElement docRoot)
         {
-            XElement app = docRoot.Element("domains");
+            XElement domainsElement = docRoot.Element("domains");
             // This only records the name, because the TLD list may not have loaded yet;
             // App_TldListLoaded applies it.
-            desiredTldName = app.Element("selectedtld").Value;
-            expanderCheck.IsExpanded = app.Element("expanderCheck").Value == "1";
-            expanderInfo.IsExpanded = app.Element("expanderInfo").Value == "1";
-            expanderOwnerInfo.IsExpanded = app.Element("expanderOwnerInfo").Value == "1";
-            expanderTransfer.IsExpanded = app.Element("expanderTransfer").Value == "1";
-            expanderRenewal.IsExpanded = app.Element("expanderRenewal").Value == "1";
+            desiredTldName = domainsElement.Element("selectedtld").Value;
+            expanderCheck.IsExpanded = domainsElement.Element("expanderCheck").Value == "1";
+            expanderInfo.IsExpanded = domainsElement.Element("expanderInfo").Value == "1";
+            expanderOwnerInfo.IsExpanded = domainsElement.Element("expanderOwnerInfo").Value == "1";
+            expanderTransfer.IsExpanded = domainsElement.Element("expanderTransfer").Value == "1";
+            expanderRenewal.IsExpanded = domainsElement.Element("expanderRenewal").Value == "1";
         }
 
         /// <summary>
@@ -90,8 +90,8 @@ namespace DorviLin.API.NetClient.Gui.Panels
         /// </summary>
         public override void SaveState(XElement docRoot)
         {
-            XElement app = new XElement("domains");
-            docRoot.Add(app);
+            XElement domainsElement = new XElement("domains");
+            docRoot.Add(domainsElement);
 
             XElement selectedTld = new XElement("selectedtld");
             selectedTld.Value = Utils.NullToEmpty(SelectedTldName);
@@ -111,7 +111,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
             XElement expandRenewal = new XElement("expanderRenewal");
             expandRenewal.Value = expanderRenewal.IsExpanded ? "1" : "0";
 
-            app.Add(selectedTld, expandCheck, expandInfo, expandOwnerInfo, expandRenewal, expandTransfer);
+            domainsElement.Add(selectedTld, expandCheck, expandInfo, expandOwnerInfo, expandRenewal, expandTransfer);
         }
 
         /// <summary>
@@ -252,18 +252,18 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 {
                     // result is an out argument, so ShowError receives whatever the call stored
                     // before throwing, or null.
-                    SortedDictionary<String, DateTime> result2 = App.api.DomainGetAll(out result, statusBar, SelectedTldName);
+                    SortedDictionary<String, DateTime> domains = App.api.DomainGetAll(out result, statusBar, SelectedTldName);
 
                     Dispatcher.Invoke(new Action(delegate()
                     {
                         // Rows arrive in name order because SortedDictionary enumerates keys
                         // sorted.
-                        foreach (string key in result2.Keys)
+                        foreach (string key in domains.Keys)
                         {
                             Domain domain = new Domain()
                             {
                                 Name = key,
-                                Expiration = result2[key]
+                                Expiration = domains[key]
                             };
 
                             DomainsList.Add(domain);
@@ -293,11 +293,11 @@ namespace DorviLin.API.NetClient.Gui.Panels
                 try
                 {
                     // true means the name is registered, so the failure icon is shown.
-                    bool result2 = App.api.DomainCheck(out result, true, textBoxCheckName.Text, SelectedTldName);
+                    bool taken = App.api.DomainCheck(out result, true, textBoxCheckName.Text, SelectedTldName);
 
                     Dispatcher.Invoke(new Action(delegate()
                     {
-                        if (result2 == true)
+                        if (taken == true)
                         {
                             imageCheckSuccess.Visibility = System.Windows.Visibility.Collapsed;
                             imageCheckFailure.Visibility = System.Windows.Visibility.Visible;
@@ -343,48 +343,48 @@ namespace DorviLin.API.NetClient.Gui.Panels
                     try
                     {
                         Domain domain = (Domain)listViewDomains.SelectedItem;
-                        DomainInfoResult result2 = App.api.DomainInfo(out result, false, domain.Name, SelectedTldName);
+                        DomainInfoResult info = App.api.DomainInfo(out result, false, domain.Name, SelectedTldName);
 
                         Dispatcher.Invoke(new Action(delegate()
                             {
-                                textBoxName.Text = result2.Name;
-                                textBoxAdmin.Text = String.Join(";", result2.Admins);
-                                textBoxExpiration.Text = App.GetOnlyDate(result2.Expiration);
-                                textBoxStatus.Text = result2.Status;
+                                textBoxName.Text = info.Name;
+                                textBoxAdmin.Text = String.Join(";", info.Admins);
+                                textBoxExpiration.Text = App.GetOnlyDate(info.Expiration);
+                                textBoxStatus.Text = info.Status;
 
                                 // used for quick check and copy
-                                textBoxCheckName.Text = result2.Name;
+                                textBoxCheckName.Text = info.Name;
 
                                 // always at least last detail page is loaded, so the remaining fields are copied...
-                                textBoxRenewName.Text = result2.Name;
-                                textBoxTransferName.Text = result2.Name;
-                                textBoxRenewExpiration.Text = App.GetOnlyDate(result2.Expiration);
+                                textBoxRenewName.Text = info.Name;
+                                textBoxTransferName.Text = info.Name;
+                                textBoxRenewExpiration.Text = App.GetOnlyDate(info.Expiration);
 
-                                if ((Object)result2.OwnerID == null)
+                                if (info.OwnerID == null)
                                     textBoxOwner.Text = String.Empty;
                                 else
-                                    textBoxOwner.Text = result2.OwnerID;
+                                    textBoxOwner.Text = info.OwnerID;
 
                                 // "cz" shows the nsset in the DNS box. Other TLDs show servers
                                 // joined with ";", the separator that Update and Register split
                                 // on.
-                                if (result2.Tld == "cz")
+                                if (info.Tld == "cz")
                                 {
-                                    textBoxDns.Text = result2.Nsset;
+                                    textBoxDns.Text = info.Nsset;
                                 }
                                 else
                                 {
-                                    textBoxDns.Text = String.Join(";", result2.DnsServers);
+                                    textBoxDns.Text = String.Join(";", info.DnsServers);
 
-                                    textBoxOwnerDomainName.Text = result2.Name;
-                                    textBoxOwnerName.Text = result2.Owner.Name;
-                                    textBoxOwnerOrganization.Text = result2.Owner.Organization;
-                                    textBoxOwnerCity.Text = result2.Owner.City;
-                                    textBoxOwnerStreet.Text = result2.Owner.Street;
-                                    textBoxOwnerPostalCode.Text = result2.Owner.PostalCode;
-                                    textBoxOwnerCountry.Text = result2.Owner.CountryCode;
-                                    textBoxOwnerEmail.Text = result2.Owner.Email;
-                                    textBoxOwnerPhone.Text = result2.Owner.Phone;
+                                    textBoxOwnerDomainName.Text = info.Name;
+                                    textBoxOwnerName.Text = info.Owner.Name;
+                                    textBoxOwnerOrganization.Text = info.Owner.Organization;
+                                    textBoxOwnerCity.Text = info.Owner.City;
+                                    textBoxOwnerStreet.Text = info.Owner.Street;
+                                    textBoxOwnerPostalCode.Text = info.Owner.PostalCode;
+                                    textBoxOwnerCountry.Text = info.Owner.CountryCode;
+                                    textBoxOwnerEmail.Text = info.Owner.Email;
+                                    textBoxOwnerPhone.Text = info.Owner.Phone;
                                 }
                             }));
                     }
