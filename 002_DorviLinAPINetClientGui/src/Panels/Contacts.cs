@@ -203,7 +203,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
 						{
 						desiredTld = tld;
 						}
-					if(tldName=="cz")
+					if(tldName==App.DEFAULT_TLD_NAME)
 						{
 						czTld = tld;
 						}

@@ -136,7 +136,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
                     this.TldList.Add(t_tld);
                     // With duplicate names the last match wins.
                     if (t == this.desiredTldName) desired = t_tld;
-                    if (t == "cz") cz = t_tld;
+                    if (t == App.DEFAULT_TLD_NAME) cz = t_tld;
                 }
                 if (desired != null)
                 {

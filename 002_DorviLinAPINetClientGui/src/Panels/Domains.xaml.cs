@@ -136,7 +136,7 @@ namespace DorviLin.API.NetClient.Gui.Panels
                     if (tldName == desiredTldName)
                         newTld = tld;
 
-                    if (tldName == "cz")
+                    if (tldName == App.DEFAULT_TLD_NAME)
                         czTld = tld;
                 }
 
